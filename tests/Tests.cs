@@ -117,4 +117,13 @@ public class HPInstallerTests
             Assert.Equal("", Calls(dir));
         }
     }
+
+    [Fact]
+    public void InstallZendador_PrintsAndReturnsLastResultOr259()
+    {
+        string dir = NewFolder("installZENDADOR");
+        File.WriteAllText(Path.Combine(dir, "setup.log"), "[Result]\nResultCode=-5\nOther=1\nResultCode=17\n");
+        Assert.Equal((17, "17"), Mono(dir, "installZENDADOR.exe setup.log ResultCode="));
+        Assert.Equal((259 % 256, "259"), Mono(dir, "installZENDADOR.exe missing.log ResultCode="));
+    }
 }
