@@ -3,12 +3,12 @@ using System.Xml.Linq;
 using Xunit;
 
 // Runs the built programs under mono in a fresh folder, as their users start them.
-public class HPInstallerTests
+public class ProgramTests
 {
     static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../"));
     static readonly string Configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent!.Name;
 
-    internal static string NewFolder(string program)
+    static string NewFolder(string program)
     {
         string dir = Path.Combine(Directory.CreateTempSubdirectory().FullName, "run");
         Directory.CreateDirectory(dir);
@@ -17,7 +17,7 @@ public class HPInstallerTests
     }
 
     // The stand-in exits with stubExit; Linux keeps 8 bits of the program's exit code.
-    internal static (int, string) Mono(string dir, string args, string stubExit = "0")
+    static (int, string) Mono(string dir, string args, string stubExit = "0")
     {
         var psi = new ProcessStartInfo("mono", args) { WorkingDirectory = dir, RedirectStandardOutput = true };
         psi.Environment["STUB_EXIT"] = stubExit;
