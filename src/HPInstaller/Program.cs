@@ -97,9 +97,9 @@ namespace HPInstaller
                         // Removes the switch token, leaving the rest as the log file path, e.g.
                         // "/l c:\logs\setup.log" gives " c:\logs\setup.log".
                         string strLogPath = normalArgs.Replace(strArgs[0], "");
-                        string[] strArry2 = strLogPath.Split('\\');
+                        string[] strLogPathParts = strLogPath.Split('\\');
                         // Strips the file name so only the folder remains, e.g. " c:\logs\".
-                        strLogPath = strLogPath.Replace(strArry2[strArry2.Length - 1] ,"" );
+                        strLogPath = strLogPath.Replace(strLogPathParts[strLogPathParts.Length - 1] ,"" );
 
                        
                        
