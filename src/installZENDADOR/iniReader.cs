@@ -32,11 +32,11 @@ namespace installZENDADOR
 
 
         /// <summary>
-        /// Returns the text after the last line in the file that starts with section, with every
-        /// occurrence of section removed from it, or "259" when the file is missing, unreadable or
+        /// Returns the text after the last line in the file that starts with prefix, with every
+        /// occurrence of prefix removed from it, or "259" when the file is missing, unreadable or
         /// has no such line.
         /// </summary>
-        internal string getResult(string section)
+        internal string getResult(string prefix)
         {
             string value = "259";
             try
@@ -51,9 +51,9 @@ namespace installZENDADOR
                         {
                             // Plain prefix match, so a later matching line overrides an earlier
                             // one.
-                            if (line.StartsWith(section))
+                            if (line.StartsWith(prefix))
                             {
-                                value = line.Replace(section, "");
+                                value = line.Replace(prefix, "");
                             }
                         }
                     }
